@@ -346,9 +346,6 @@ public class BasicForm : _BasicForm
 			// A value of 0 turns off automatic preparation, so each query text is sent as typed
 			// and no prepared statements are kept on the server.
 			oConnectionString.MaxAutoPrepare = 0;
-			// The connection is run through an SslStream, which is how this tool connects over
-			// SSL.
-			oConnectionString.UseSslStream = true;
 			// Allows a long query up to 300 seconds before the command is cancelled with an error.
 			oConnectionString.CommandTimeout = 300;
 			// With pooling off, Close ends the physical connection, so each Execute makes a fresh
