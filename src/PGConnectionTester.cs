@@ -322,16 +322,18 @@ public class BasicForm : _BasicForm
 	/// </summary>
 	public void ReadData()
 	{
+		NpgsqlConnection oConnection = null;
 		try
 		{
 			NpgsqlConnectionStringBuilder oConnectionString = new NpgsqlConnectionStringBuilder();
 
-			// Trimming removes stray spaces pasted in with the values; an empty field still goes
-			// in as an empty value and makes Open fail.
+			// Trimming removes stray spaces pasted in with the values, but not from the password,
+			// where a space may belong to it; an empty field still goes in as an empty value and
+			// makes Open fail.
 			oConnectionString.Host = this.oServerName.Text.Trim();
 			oConnectionString.Database = this.oDatabase.Text.Trim();
 			oConnectionString.Username = this.oUserName.Text.Trim();
-			oConnectionString.Password = this.oPassword.Text.Trim();
+			oConnectionString.Password = this.oPassword.Text;
 			// Spaces alone count as an empty port, because the text is trimmed before the check.
 			if(!String.IsNullOrEmpty(this.oPortNumber.Text.Trim()))
 			{
@@ -354,7 +356,7 @@ public class BasicForm : _BasicForm
 
 			String sConnectionString = oConnectionString.ToString();
 
-			NpgsqlConnection oConnection = new NpgsqlConnection(sConnectionString);
+			oConnection = new NpgsqlConnection(sConnectionString);
 			oConnection.Open();
 
 			// Open either succeeds or throws, so this branch is the normal path; the throwing case
@@ -389,6 +391,15 @@ public class BasicForm : _BasicForm
 			// Every failure, from a bad host to a bad query, ends up here as one modal box owned
 			// by the form, and the form stays open for another try.
 			MessageBox.Show(this, e.Message, "Fehler", MessageBoxButtons.OK, MessageBoxIcon.Error);
+		}
+		finally
+		{
+			// A failed query skips the Dispose above; without it the server connection would stay
+			// open until garbage collection.
+			if(oConnection != null)
+			{
+				oConnection.Dispose();
+			}
 		}
         
 	}

@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
+using Npgsql;
 using Xunit;
 
 /// <summary>
@@ -53,6 +54,30 @@ public class BasicFormTests
 			Assert.Equal(1, Execute(oForm));
 			Assert.Same(oLastResult, Grid(oForm).DataSource);
 			Assert.True(oForm.Visible);
+		});
+	}
+
+	[Fact]
+	public void FailedQueryShowsOneFehlerBoxAndClosesTheConnection()
+	{
+		RunShown(oForm =>
+		{
+			Type(oForm, "postgres", "5432");
+			oForm.Controls["Select"].Text = "select * from no_such_table";
+			Assert.Equal(1, Execute(oForm));
+			using(NpgsqlConnection oConnection = new NpgsqlConnection(
+				"Host=127.0.0.1;Database=postgres;Username=postgres;Password=postgres;Pooling=false"))
+			{
+				oConnection.Open();
+				NpgsqlCommand oCommand = new NpgsqlCommand("select count(*) from pg_stat_activity"
+					+ " where datname = current_database() and pid <> pg_backend_pid()", oConnection);
+				// The server drops a closed connection's backend a moment after the client leaves.
+				for(int i = 0; i < 20 && (long)oCommand.ExecuteScalar() > 0; i++)
+				{
+					System.Threading.Thread.Sleep(100);
+				}
+				Assert.Equal(0L, (long)oCommand.ExecuteScalar());
+			}
 		});
 	}
 
