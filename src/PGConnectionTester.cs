@@ -383,8 +383,6 @@ public class BasicForm : _BasicForm
 				// good result on screen.
 				oResult.DataSource = oDataTable;
 			}
-
-			oConnection.Dispose();
 		}
 		catch(Exception e)
 		{
@@ -394,8 +392,8 @@ public class BasicForm : _BasicForm
 		}
 		finally
 		{
-			// A failed query skips the Dispose above; without it the server connection would stay
-			// open until garbage collection.
+			// Runs on success and on failure alike, so a failed query does not leave the server
+			// connection open until garbage collection.
 			if(oConnection != null)
 			{
 				oConnection.Dispose();
